@@ -47,9 +47,9 @@ namespace WordPressUploader.Screens
             get { return DataObject; }
             set
             {
-                // This also becomes the page's DataContext, so the XAML bindings (RootFolder,
-                // FTPHost, FTPPassword and the rest) target the same object the handlers read and
-                // write.
+                // This also becomes the page's DataContext, so the XAML bindings
+                // (FTPLocalDirectory, FTPRemoteHost, FTPPassword and the rest) target the same
+                // object the handlers read and write.
                 DataObject = value;
                 this.DataContext = DataObject;
             }

@@ -14,7 +14,7 @@ namespace WordPressUploader.IxneTra.UploaderCore
     /// Holds every wizard setting; each string setter raises PropertyChanged only when the value
     /// actually changes, so WPF bindings refresh without loops.
     /// </summary>
-    public class UploaderObj : System.ComponentModel.INotifyPropertyChanged
+    public class UploaderObj : System.ComponentModel.INotifyPropertyChanged, System.ComponentModel.IDataErrorInfo
     {
         private string mySQLSourceHost;
 
@@ -279,6 +279,42 @@ namespace WordPressUploader.IxneTra.UploaderCore
         {
             if (PropertyChanged != null)
                 PropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+        }
+
+        #endregion
+
+        #region IDataErrorInfo Members
+
+        public string Error
+        {
+            get { return string.Empty; }
+        }
+
+        /// <summary>
+        /// The settings that the pages bind with ValidatesOnDataErrors are required: a blank one
+        /// (null, empty or only spaces) gives an error message, which keeps the page from going on.
+        /// </summary>
+        public string this[string columnName]
+        {
+            get
+            {
+                string value;
+                switch (columnName)
+                {
+                    case "MySQLSourceHost": value = MySQLSourceHost; break;
+                    case "MySQLSourceUsername": value = MySQLSourceUsername; break;
+                    case "MySQLSourcePassword": value = MySQLSourcePassword; break;
+                    case "MySQLSourceDatabase": value = MySQLSourceDatabase; break;
+                    case "FTPLocalDirectory": value = FTPLocalDirectory; break;
+                    case "FTPLocalHost": value = FTPLocalHost; break;
+                    case "FTPRemoteAddress": value = FTPRemoteAddress; break;
+                    case "FTPRemoteHost": value = FTPRemoteHost; break;
+                    case "FTPUserName": value = FTPUserName; break;
+                    case "FTPPassword": value = FTPPassword; break;
+                    default: return null;
+                }
+                return string.IsNullOrWhiteSpace(value) ? "This field is required." : null;
+            }
         }
 
         #endregion

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Threading;
 using WordPressUploader.IxneTra.UploaderCore;
 using WordPressUploader.IxneTra.UploaderCore.FTP;

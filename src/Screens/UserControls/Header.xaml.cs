@@ -120,7 +120,7 @@ namespace WordPressUploader.Screens.UserControls
             if (e.LeftButton == MouseButtonState.Pressed)
             {
                 windowHandle.ReleaseMouseCapture();
-                navigationWindow.DragMove();
+                Window.GetWindow(this).DragMove();
             }
         }
 

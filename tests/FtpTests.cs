@@ -25,9 +25,10 @@ namespace WordPressUploader.Tests
 
         /// <summary>
         /// Uploads the folder as WorkerWindow.StartFTPUpload does and waits until every counted
-        /// object is reported; returns the names that raised Exists.
+        /// object is reported, but for the given number that cannot be; returns the names that
+        /// raised Exists.
         /// </summary>
-        private static List<string> Upload(UploaderObj wizard, bool overwrite)
+        private static List<string> Upload(UploaderObj wizard, bool overwrite, int unreported = 0)
         {
             List<string> existing = new List<string>();
             int uploaded = 0;
@@ -45,6 +46,7 @@ namespace WordPressUploader.Tests
 
             // As WorkerWindow counts: the root is reported only when it goes into an install directory.
             long expected = wizard.FTPRemoteInstallDirectory == null ? root.GetCount() - 1 : root.GetCount();
+            expected -= unreported;
             for (int i = 0; i < 300 && uploaded < expected; i++)
                 Thread.Sleep(100);
             Thread.Sleep(500);
@@ -115,6 +117,22 @@ namespace WordPressUploader.Tests
             Assert.Empty(Upload(TestServers.Wizard("wpu_source", "wpu_dest", site), true));
 
             Assert.Equal("var home = 'http://new.example';", File.ReadAllText(Path.Combine(TestServers.Setting("WPU_FTP_ROOT"), folder, "app.js")));
+        }
+
+        [Fact]
+        public void UploadGoesOnPastALocalFileThatCannotBeRead()
+        {
+            string site = Directory.CreateTempSubdirectory().FullName;
+            UploaderObj wizard = TestServers.Wizard("wpu_source", "wpu_dest", site);
+            // A link whose target is gone: the file is listed but cannot be read.
+            File.CreateSymbolicLink(Path.Combine(site, "moved.php"), Path.Combine(site, "gone.php"));
+            File.WriteAllText(Path.Combine(site, "index.php"), "home");
+            wizard.FTPRemoteInstallDirectory = "unread" + Path.GetFileName(site);
+            Upload(wizard, true, 1);
+
+            string remote = Path.Combine(TestServers.Setting("WPU_FTP_ROOT"), wizard.FTPRemoteInstallDirectory);
+            Assert.Equal("home", File.ReadAllText(Path.Combine(remote, "index.php")));
+            Assert.False(File.Exists(Path.Combine(remote, "moved.php")));
         }
     }
 }

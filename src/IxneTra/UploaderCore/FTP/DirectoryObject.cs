@@ -74,10 +74,13 @@ namespace WordPressUploader.IxneTra.UploaderCore.FTP
             }
             catch (WebException e)
             {
-                // A WebException without a response, such as a failed connection, leaves this null
-                // and throws here.
-                FtpWebResponse response = (FtpWebResponse)e.Response;
-
+                // A WebException without a response, such as a dropped connection, leaves this null.
+                FtpWebResponse response = e.Response as FtpWebResponse;
+                if (response == null)
+                {
+                    return FtpStatusCode.Undefined;
+                }
+                response.Close();
                 return response.StatusCode;
             }
 

@@ -57,9 +57,10 @@ namespace WordPressUploader.IxneTra.UploaderCore.FTP
                     {
                         binaryContents = File.ReadAllBytes(this.OriginalPath);
                     }
-                    Stream reqStrm = requester.GetRequestStream();
-                    reqStrm.Write(binaryContents, 0, binaryContents.Length);
-                    reqStrm.Close();
+                    using (Stream reqStrm = requester.GetRequestStream())
+                    {
+                        reqStrm.Write(binaryContents, 0, binaryContents.Length);
+                    }
                 }
 
                 FtpWebResponse response = (FtpWebResponse)requester.GetResponse();
@@ -75,7 +76,13 @@ namespace WordPressUploader.IxneTra.UploaderCore.FTP
                 {
                     return FtpStatusCode.Undefined;
                 }
+                response.Close();
                 return response.StatusCode;
+            }
+            catch (Exception)
+            {
+                // A local file that cannot be read fails this file alone, as a lost connection does.
+                return FtpStatusCode.Undefined;
             }
         }
 
@@ -94,12 +101,12 @@ namespace WordPressUploader.IxneTra.UploaderCore.FTP
         private bool DeleteFile(UploaderObj obj, NetworkCredential credentials)
         {
             FtpStatusCode code = FTPOperation(WebRequestMethods.Ftp.DeleteFile, obj, credentials);
-            if (code == FtpStatusCode.CommandOK)
+            if (code == FtpStatusCode.CommandOK || code == FtpStatusCode.FileActionOK)
             {
-                return false;
+                return true;
             }
 
-            return true;
+            return false;
         }
 
         private FtpStatusCode UploadFile(UploaderObj obj, NetworkCredential credentials)

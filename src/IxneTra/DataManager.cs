@@ -36,20 +36,22 @@ namespace WordPressUploader.IxneTra
         /// </summary>
         public static int execQuery(string query, List<MySqlParameter> parameters)
         {
-            MySqlConnection con = new MySqlConnection(ConnectionString);
-            con.Open();
-            MySqlCommand mCommand = new MySqlCommand(query, con);
-            if (parameters != null)
+            using (MySqlConnection con = new MySqlConnection(ConnectionString))
             {
-                foreach (MySqlParameter parameter in parameters)
+                con.Open();
+                MySqlCommand mCommand = new MySqlCommand(query, con);
+                if (parameters != null)
                 {
-                    mCommand.Parameters.Add(parameter);
+                    foreach (MySqlParameter parameter in parameters)
+                    {
+                        mCommand.Parameters.Add(parameter);
+                    }
                 }
-            }
 
-            int retVal = mCommand.ExecuteNonQuery();
-            con.Close();
-            return retVal;
+                int retVal = mCommand.ExecuteNonQuery();
+                con.Close();
+                return retVal;
+            }
         }
 
         /// <summary>
@@ -58,20 +60,22 @@ namespace WordPressUploader.IxneTra
         /// </summary>
         public static int execScalarQuery(string query, List<MySqlParameter> parameters)
         {
-            MySqlConnection con = new MySqlConnection(ConnectionString);
-            con.Open();
-            MySqlCommand mCommand = new MySqlCommand(query, con);
-            if (parameters != null)
+            using (MySqlConnection con = new MySqlConnection(ConnectionString))
             {
-                foreach (MySqlParameter parameter in parameters)
+                con.Open();
+                MySqlCommand mCommand = new MySqlCommand(query, con);
+                if (parameters != null)
                 {
-                    mCommand.Parameters.Add(parameter);
+                    foreach (MySqlParameter parameter in parameters)
+                    {
+                        mCommand.Parameters.Add(parameter);
+                    }
                 }
-            }
-            int retVal = Int32.Parse(mCommand.ExecuteScalar().ToString());
-            con.Close();
+                int retVal = Int32.Parse(mCommand.ExecuteScalar().ToString());
+                con.Close();
 
-            return retVal;
+                return retVal;
+            }
         }
         /// <summary>
         /// Loads the whole result set into memory and returns it as a DataView, which stays usable
@@ -79,21 +83,23 @@ namespace WordPressUploader.IxneTra
         /// </summary>
         public static DataView GetAllTableRows(string query, List<MySqlParameter> parameters)
         {
-            MySqlConnection con = new MySqlConnection(ConnectionString);
-            con.Open();
-            MySqlCommand mCommand = new MySqlCommand(query, con);
-            if (parameters != null)
+            using (MySqlConnection con = new MySqlConnection(ConnectionString))
             {
-                foreach (MySqlParameter parameter in parameters)
+                con.Open();
+                MySqlCommand mCommand = new MySqlCommand(query, con);
+                if (parameters != null)
                 {
-                    mCommand.Parameters.Add(parameter);
+                    foreach (MySqlParameter parameter in parameters)
+                    {
+                        mCommand.Parameters.Add(parameter);
+                    }
                 }
+                DataTable retVal = new DataTable();
+                retVal.Load(mCommand.ExecuteReader());
+                mCommand.Dispose();
+                con.Close();
+                return retVal.AsDataView();
             }
-            DataTable retVal = new DataTable();
-            retVal.Load(mCommand.ExecuteReader());
-            mCommand.Dispose();
-            con.Close();
-            return retVal.AsDataView();
         }
 
         /// <summary>

@@ -408,18 +408,24 @@ namespace WordPressUploader.IxneTra.UploaderCore
         {
             StreamReader sr = new StreamReader(filePath);
             string sData = string.Empty;
-            if (!obj.SkipFTP)
+            try
             {
-                // Replacements run in order: local host, then the local directory with
-                // backslashes, then the same path with forward slashes; for C:\site both C:\site
-                // and C:/site become the remote address.
-                sData = sr.ReadToEnd().Replace(obj.FTPLocalHost, obj.FTPRemoteAddress).Replace(obj.FTPLocalDirectory, obj.FTPRemoteAddress).Replace(obj.FTPLocalDirectory.Replace("\\", "/"), obj.FTPRemoteAddress);
+                if (!obj.SkipFTP)
+                {
+                    // Replacements run in order: local host, then the local directory with
+                    // backslashes, then the same path with forward slashes; for C:\site both C:\site
+                    // and C:/site become the remote address.
+                    sData = sr.ReadToEnd().Replace(obj.FTPLocalHost, obj.FTPRemoteAddress).Replace(obj.FTPLocalDirectory, obj.FTPRemoteAddress).Replace(obj.FTPLocalDirectory.Replace("\\", "/"), obj.FTPRemoteAddress);
+                }
+                else
+                {
+                    sData = sr.ReadToEnd();
+                }
             }
-            else
+            finally
             {
-                sData = sr.ReadToEnd();
+                sr.Close();
             }
-            sr.Close();
 
             // Credentials are only rewritten in wp-config.php, and only when the define matches
             // exactly, with single quotes and no extra spaces, e.g. define('DB_USER', 'old')

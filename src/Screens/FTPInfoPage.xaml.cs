@@ -85,9 +85,9 @@ namespace WordPressUploader.Screens
         #region "Validation"
 
         /// <summary>
-        /// Runs on workerThread but does all its work through Dispatcher.Invoke. The message boxes,
-        /// the window switch and BusyProcess touch elements owned by the UI thread. Invoke blocks
-        /// this thread until the delegate returns.
+        /// Runs on workerThread, which checks the FTP login, and does the rest through
+        /// Dispatcher.Invoke. The message boxes, the window switch and BusyProcess touch elements
+        /// owned by the UI thread. Invoke blocks this thread until the delegate returns.
         /// </summary>
         private void StartConnectionThread()
         {
@@ -101,6 +101,7 @@ namespace WordPressUploader.Screens
 
                 
                 Dispatcher Current = this.Dispatcher;
+                bool result = UploaderWorker.IsFTPConnectionLive(DataObject);
 
                 if (ProgressDelegateObj == null)
                 {
@@ -110,8 +111,6 @@ namespace WordPressUploader.Screens
                        // The checks run in order, the FTP login first and then the WordPress
                        // folder. The wizard is hidden and the transfer window shown only when both
                        // pass.
-                       bool result = UploaderWorker.IsFTPConnectionLive(DataObject);
-
                        if (!result)
                        {
                            System.Windows.MessageBox.Show("Couldn't connect to FTP. Please make sure that you have entered the correct credentials", "Couldn't Connect to FTP", MessageBoxButton.OK, MessageBoxImage.Error);
@@ -137,8 +136,6 @@ namespace WordPressUploader.Screens
                 }
 
                 bool desiredResult = (bool)Current.Invoke(ProgressDelegateObj);
-
-                workerThread.Abort();
                         
             }
                      
@@ -256,7 +253,7 @@ namespace WordPressUploader.Screens
                         {
                             if (m.Groups.Count > 0 && m.Groups["host"].Captures.Count > 0)
                             {
-                                host = "ftp://"+ m.Groups["host"].Captures[0].Value;
+                                host = "ftp://" + host;
 
                                 txtBox.Text = host;
                             }
@@ -264,7 +261,7 @@ namespace WordPressUploader.Screens
                         else
                         {
 
-                            if (txtBox.Text.Trim() != string.Empty && txtBox.Text.Substring(0, 3).ToLower() != "ftp")
+                            if (txtBox.Text.Trim() != string.Empty && !txtBox.Text.ToLower().StartsWith("ftp"))
                             {
                                 txtBox.Text = "ftp://" + txtBox.Text.Trim();
                             }

@@ -7,6 +7,7 @@ using System.Windows.Media.Animation;
 using System.Windows.Navigation;
 using System.Data;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Threading;
 
 using MySql.Data.MySqlClient;
@@ -76,16 +77,19 @@ namespace WordPressUploader.Screens
         {
             try
             {
+                // The databases are listed on this thread, so the window keeps repainting; the
+                // task holds the list or the failure for BindDatabases.
+                Task<DataView> databases = new Task<DataView>(() => IxneTra.UploaderCore.UploaderWorker.GetAllDatabases(this.DataObject, true));
+                databases.RunSynchronously();
                 this.Dispatcher.Invoke(
                     new ProgressDelegate(delegate() //Anonymous method
                     {
-                        this.BindDatabases();
                         this.BusyProcess(string.Empty, false);
+                        this.BindDatabases(databases);
 
                         return true;
                     })
                 );
-                workerThread.Abort(); 
             }
             catch (Exception ex)
             {
@@ -102,7 +106,7 @@ namespace WordPressUploader.Screens
                         this.txtSourceUsername.IsEnabled =
                             this.btOK.IsEnabled = !v;
 
-                this.btOK.Opacity = v ? 1.0 : 0.5;
+                this.btOK.Opacity = v ? 0.5 : 1.0;
 
                 this.lblProgress.Content = status;
                 if (v)
@@ -174,12 +178,12 @@ namespace WordPressUploader.Screens
             }
         }
 
-        private void BindDatabases()
+        private void BindDatabases(Task<DataView> databases)
         {
             try
             {
                 this.cbSourceDatabase.Items.Clear();
-                DataView dV = IxneTra.UploaderCore.UploaderWorker.GetAllDatabases(this.DataObject, true);
+                DataView dV = databases.GetAwaiter().GetResult();
                 if (dV.Count > 0)
                 {
                     this.txtSourceHost.IsReadOnly = true;
@@ -260,6 +264,8 @@ namespace WordPressUploader.Screens
             this.DataObject.MySQLSourcePassword = string.Empty;
             this.DataObject.MySQLSourceUsername = string.Empty;
             this.DataObject.MySQLSourceDatabase = string.Empty;
+            this.btOK.IsEnabled = false;
+            this.btOK.Opacity = 0.5;
         }
 
         private void cbSourceDatabase_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -66,19 +67,18 @@ namespace WordPressUploader.Screens
         {
             try
             {
-                // The delegate runs on the UI thread through Dispatcher.Invoke, so the database
-                // query itself runs there too; the worker thread only waits for it to finish.
+                // The database query runs on this worker thread and the task holds its list or its
+                // failure; the delegate then runs on the UI thread through Dispatcher.Invoke.
+                // Passing false makes GetAllDatabases connect with the destination credentials.
+                Task<DataView> databases = new Task<DataView>(() => UploaderWorker.GetAllDatabases(DataObject, false));
+                databases.RunSynchronously();
                 ProgressDelegate delegateProgress = () =>
                 {
-                    BindDatabases();
                     BusyProcess(String.Empty, false);
+                    BindDatabases(databases);
                     return true;
                 };
                 this.Dispatcher.Invoke(delegateProgress);
-                // Called from inside the worker thread itself, this aborts the calling thread;
-                // ThreadAbortException is thrown here, and the catch below logs it before the
-                // runtime rethrows it at the end of the catch.
-                workerThread.Abort();
             }
             catch (Exception ex)
             {
@@ -164,13 +164,13 @@ namespace WordPressUploader.Screens
             }
         }
 
-        void BindDatabases()
+        void BindDatabases(Task<DataView> databases)
         {
             try
             {
                 cbDestDatabase.Items.Clear();
-                // Passing false makes GetAllDatabases connect with the destination credentials.
-                DataView v = UploaderWorker.GetAllDatabases(DataObject, false);
+                // A failed query throws here.
+                DataView v = databases.GetAwaiter().GetResult();
                 if (v.Count > 0)
                 {
                     // A non-empty list means the login worked, so the credentials are frozen to
@@ -247,6 +247,7 @@ namespace WordPressUploader.Screens
             DataObject.MySQLDestPassword = String.Empty;
             DataObject.MySQLDestUsername = String.Empty;
             DataObject.MySQLDestDatabase = String.Empty;
+            btOK.IsEnabled = false;
         }
 
         private void cbDestDatabase_SelectionChanged(object sender, SelectionChangedEventArgs e)

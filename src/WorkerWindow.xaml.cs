@@ -79,24 +79,25 @@ namespace WordPressUploader
         }
         /// <summary>
         /// Raised from upload worker threads. The counter is only touched inside Dispatcher.Invoke,
-        /// so all increments run on the UI thread.
+        /// so all increments and the completion check run on the UI thread.
         /// </summary>
         public void progressWatcher_Uploaded(WordPressUploader.IxneTra.UploaderCore.FTP.FTPUploadEventArgs e)
         {
             // FTP Window Dispatcher
-           
+            bool finished = false;
             this.Dispatcher.Invoke(
               new ProgressDelegate(() =>
               {
                   currentFileCounter++;
                   pbTask.Value = currentFileCounter;
                   lblOverallProgress.Content = string.Format("{0}/{1}", currentFileCounter, totalFiles);
+                  // Completion is judged by count: once every counted directory and file has been
+                  // reported, the app shows success and shuts down.
+                  finished = currentFileCounter >= totalFiles;
                   return true;
               }));
-            
-            // Completion is judged by count: once every counted directory and file has been
-            // reported, the app shows success and shuts down.
-            if (currentFileCounter >= totalFiles)
+
+            if (finished)
             {
                 WorkerThreads[2].Abort();
                 this.Dispatcher.Invoke(
@@ -141,8 +142,8 @@ namespace WordPressUploader
         }
 
         /// <summary>
-        /// The backup runs inside Dispatcher.Invoke, so it executes on the UI thread while this
-        /// worker thread waits.
+        /// The backup runs on this worker thread, so the window keeps repainting and Cancel can be
+        /// clicked; only the window's updates go through Dispatcher.Invoke.
         /// </summary>
         private void StartMySQLExport()
         {
@@ -158,7 +159,12 @@ namespace WordPressUploader
                     // Each run gets a unique temp .sql file. The restore step reads the same path,
                     // so this must be set before the restore starts.
                     BackupFile = Path.GetTempPath() + "\\" + System.Guid.NewGuid().ToString() + ".sql";
-                    success = UploaderWorker.MySQLBackup(dataObject,BackupFile);
+                    return true;
+                }));
+            success = UploaderWorker.MySQLBackup(dataObject,BackupFile);
+            this.Dispatcher.Invoke(
+                new ProgressDelegate(() =>
+                {
                     if (!success)
                     {
                         MessageBox.Show("There was an error backing up the database. Please make sure that you are connected to the database and the user has rights to access the database. You can try again later. The wizard will now start FTP uploading.", "Database couldn't be restored", MessageBoxButton.OK, MessageBoxImage.Error);
@@ -197,11 +203,10 @@ namespace WordPressUploader
         }
         /// <summary>
         /// Chains the restore onto a finished backup, so the restore starts only after the backup
-        /// completes.
+        /// completes. Raised on the backup thread, which ends by itself once the backup returns.
         /// </summary>
         public void UploaderWorker_exportProgress_complete(object sender, MySql.Data.MySqlClient.MySqlBackupCompleteArg e) 
         {
-            WorkerThreads[0].Abort();
             this.Dispatcher.Invoke(
                 new ProgressDelegate(() =>
                 {
@@ -213,7 +218,8 @@ namespace WordPressUploader
         }
 
         /// <summary>
-        /// The label reads 2/2 when FTP is skipped, since the restore is then the last step.
+        /// The label reads 2/2 when FTP is skipped, since the restore is then the last step. As the
+        /// backup, the restore runs on this worker thread.
         /// </summary>
         private void StartMySQLImport()
         {
@@ -234,7 +240,12 @@ namespace WordPressUploader
                     pbTask.Maximum = 100;
                     pbTask.Minimum = 0;
                     pbTask.Value = 0;
-                    success = UploaderWorker.MySQLRestore(dataObject, BackupFile);
+                    return true;
+                }));
+            success = UploaderWorker.MySQLRestore(dataObject, BackupFile);
+            this.Dispatcher.Invoke(
+                new ProgressDelegate(() =>
+                {
                     if (!success)
                     {
                         MessageBox.Show("There was an error restoring the database. Please make sure that you are connected to the database and the user has rights to access the database. You can try again later. The wizard will now start FTP uploading.", "Database couldn't be restored", MessageBoxButton.OK, MessageBoxImage.Error);
@@ -256,9 +267,11 @@ namespace WordPressUploader
         }
 
 
+        /// <summary>
+        /// Raised on the restore thread, which ends by itself once the restore returns.
+        /// </summary>
         public void UploaderWorker_importProgress_complete(object sender, MySql.Data.MySqlClient.MySqlBackupCompleteArg e)
         {
-            WorkerThreads[1].Abort();
             this.Dispatcher.Invoke(
                 new ProgressDelegate(() =>
                 {

@@ -91,52 +91,40 @@ namespace WordPressUploader.Screens
         /// </summary>
         private void StartConnectionThread()
         {
-            ProgressDelegate ProgressDelegateObj = null;
-
             try
             {
-                            
-                                        
-                
-
-                
-                Dispatcher Current = this.Dispatcher;
                 bool result = UploaderWorker.IsFTPConnectionLive(DataObject);
 
-                if (ProgressDelegateObj == null)
+                ProgressDelegate ProgressDelegateObj = delegate()
                 {
-                    ProgressDelegateObj = delegate()
+
+                    // The checks run in order, the FTP login first and then the WordPress
+                    // folder. The wizard is hidden and the transfer window shown only when both
+                    // pass.
+                    if (!result)
                     {
-
-                       // The checks run in order, the FTP login first and then the WordPress
-                       // folder. The wizard is hidden and the transfer window shown only when both
-                       // pass.
-                       if (!result)
-                       {
-                           System.Windows.MessageBox.Show("Couldn't connect to FTP. Please make sure that you have entered the correct credentials", "Couldn't Connect to FTP", MessageBoxButton.OK, MessageBoxImage.Error);
-                       }
-                       else if (!UploaderWorker.isValidWordpress(UploadDataContext))
-                       {
-                           System.Windows.MessageBox.Show("The website that you are trying to move doesn't appear to be a valid Wordpress website. Please select a valid Wordpress website.", "Invalid Wordpress Website", MessageBoxButton.OK, MessageBoxImage.Error);
-                       }
-                       else
-                       {
-                           parent.Hide();
-                           WorkerWindow workerWindow = new WorkerWindow(parent, DataObject);
-                           workerWindow.Show();
-                       }
+                        System.Windows.MessageBox.Show("Couldn't connect to FTP. Please make sure that you have entered the correct credentials", "Couldn't Connect to FTP", MessageBoxButton.OK, MessageBoxImage.Error);
+                    }
+                    else if (!UploaderWorker.isValidWordpress(UploadDataContext))
+                    {
+                        System.Windows.MessageBox.Show("The website that you are trying to move doesn't appear to be a valid Wordpress website. Please select a valid Wordpress website.", "Invalid Wordpress Website", MessageBoxButton.OK, MessageBoxImage.Error);
+                    }
+                    else
+                    {
+                        parent.Hide();
+                        WorkerWindow workerWindow = new WorkerWindow(parent, DataObject);
+                        workerWindow.Show();
+                    }
 
 
-                       // The form is re-enabled on every path, including after the transfer window
-                       // has opened.
-                       BusyProcess(string.Empty, false);
-                       return true;
+                    // The form is re-enabled on every path, including after the transfer window
+                    // has opened.
+                    BusyProcess(string.Empty, false);
+                    return true;
 
-                    };
-                }
+                };
 
-                bool desiredResult = (bool)Current.Invoke(ProgressDelegateObj);
-                        
+                this.Dispatcher.Invoke(ProgressDelegateObj);
             }
                      
             

@@ -445,8 +445,7 @@ namespace WordPressUploader.IxneTra.UploaderCore
         {
             // The result is re-encoded as UTF-8 regardless of the encoding StreamReader detected
             // on reading.
-            byte[] fileData = System.Text.Encoding.UTF8.GetBytes(PatchedFileContent(filePath, obj));
-            return fileData;
+            return System.Text.Encoding.UTF8.GetBytes(PatchedFileContent(filePath, obj));
         }
 
         public static bool IsFTPConnectionLive(UploaderObj obj)

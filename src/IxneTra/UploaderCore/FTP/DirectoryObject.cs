@@ -92,8 +92,7 @@ namespace WordPressUploader.IxneTra.UploaderCore.FTP
         /// </summary>
         private bool DirectoryExists(UploaderObj obj, NetworkCredential credentials)
         {
-            FtpStatusCode retVal=FTPOperation(obj, credentials);
-            return retVal == FtpStatusCode.ActionNotTakenFileUnavailable;
+            return FTPOperation(obj, credentials) == FtpStatusCode.ActionNotTakenFileUnavailable;
 
         }
 

@@ -139,25 +139,25 @@ namespace WordPressUploader.Screens
         /// Toggles UI processing visual aid while waiting for a function/process to complete
         /// </summary>
         /// <param name="status"></param>
-        /// <param name="v"></param>
-        private void BusyProcess(string status, bool v)
+        /// <param name="busy"></param>
+        private void BusyProcess(string status, bool busy)
         {
-            // When v is true, the inputs and OK are disabled and status is shown with a wait
-            // cursor. When v is false, they are restored and the label is hidden.
-            txtFTPDirectory.IsEnabled = !v;
-            txtRootFolder.IsEnabled = !v;
-            btRootFolder.IsEnabled = !v;
-            txtLocalAddress.IsEnabled = !v;
+            // When busy is true, the inputs and OK are disabled and status is shown with a wait
+            // cursor. When busy is false, they are restored and the label is hidden.
+            txtFTPDirectory.IsEnabled = !busy;
+            txtRootFolder.IsEnabled = !busy;
+            btRootFolder.IsEnabled = !busy;
+            txtLocalAddress.IsEnabled = !busy;
 
-            txtFTPHost.IsEnabled = !v;
-            pwdPassword.IsEnabled = !v;
-            txtFTPUsername.IsEnabled = !v;
-            ckFTPMode.IsEnabled = !v;
-            btOK.IsEnabled = !v;
+            txtFTPHost.IsEnabled = !busy;
+            pwdPassword.IsEnabled = !busy;
+            txtFTPUsername.IsEnabled = !busy;
+            ckFTPMode.IsEnabled = !busy;
+            btOK.IsEnabled = !busy;
 
             lblWaiting.Content = status;
 
-            if (v)
+            if (busy)
             {
                 lblWaiting.Visibility = System.Windows.Visibility.Visible;
                 this.Cursor = System.Windows.Input.Cursors.Wait;

@@ -87,17 +87,17 @@ namespace WordPressUploader.Screens
         }
 
         /// <summary>
-        /// When v is true the credential boxes and OK are disabled and the status text is shown
+        /// When busy is true the credential boxes and OK are disabled and the status text is shown
         /// with a wait cursor; when false all of that is undone and the status is hidden.
         /// </summary>
-        void BusyProcess(string status, bool v)
+        void BusyProcess(string status, bool busy)
         {
-            this.txtDestHost.IsEnabled = !v;
-            this.txtDestPwd.IsEnabled = !v;
-            this.txtDestUsername.IsEnabled = !v;
-            this.btOK.IsEnabled = !v;
+            this.txtDestHost.IsEnabled = !busy;
+            this.txtDestPwd.IsEnabled = !busy;
+            this.txtDestUsername.IsEnabled = !busy;
+            this.btOK.IsEnabled = !busy;
             this.lblProgress.Content = status;
-            if (v)
+            if (busy)
             {
                 this.lblProgress.Visibility = Visibility.Visible;
                 this.Cursor = Cursors.Wait;
@@ -170,8 +170,8 @@ namespace WordPressUploader.Screens
             {
                 cbDestDatabase.Items.Clear();
                 // A failed query throws here.
-                DataView v = databases.GetAwaiter().GetResult();
-                if (v.Count > 0)
+                DataView databaseList = databases.GetAwaiter().GetResult();
+                if (databaseList.Count > 0)
                 {
                     // A non-empty list means the login worked, so the credentials are frozen to
                     // keep the list consistent with them until Reset.
@@ -180,7 +180,7 @@ namespace WordPressUploader.Screens
                     txtDestUsername.IsReadOnly = true;
                     cbDestDatabase.DisplayMemberPath = "Database";
                     cbDestDatabase.SelectedValuePath = "Database";
-                    cbDestDatabase.ItemsSource = v;
+                    cbDestDatabase.ItemsSource = databaseList;
                     cbDestDatabase.IsEnabled = true;
                     btReset.Visibility = Visibility.Visible;
                     btOK.IsEnabled = true;

@@ -97,19 +97,19 @@ namespace WordPressUploader.Screens
             }
         }
 
-        private void BusyProcess(string status, bool v)
+        private void BusyProcess(string status, bool busy)
         {
             try
             {
                 this.txtSourceHost.IsEnabled =
                     this.txtSourcePwd.IsEnabled =
                         this.txtSourceUsername.IsEnabled =
-                            this.btOK.IsEnabled = !v;
+                            this.btOK.IsEnabled = !busy;
 
-                this.btOK.Opacity = v ? 0.5 : 1.0;
+                this.btOK.Opacity = busy ? 0.5 : 1.0;
 
                 this.lblProgress.Content = status;
-                if (v)
+                if (busy)
                 {
                     this.lblProgress.Visibility = Visibility.Visible;
                     this.Cursor = System.Windows.Input.Cursors.Wait;
@@ -183,8 +183,8 @@ namespace WordPressUploader.Screens
             try
             {
                 this.cbSourceDatabase.Items.Clear();
-                DataView dV = databases.GetAwaiter().GetResult();
-                if (dV.Count > 0)
+                DataView databaseList = databases.GetAwaiter().GetResult();
+                if (databaseList.Count > 0)
                 {
                     this.txtSourceHost.IsReadOnly = true;
                     this.txtSourcePwd.IsReadOnly = true;
@@ -192,7 +192,7 @@ namespace WordPressUploader.Screens
 
                     this.cbSourceDatabase.DisplayMemberPath = "Database";
                     this.cbSourceDatabase.SelectedValuePath = "Database";
-                    this.cbSourceDatabase.ItemsSource = dV;
+                    this.cbSourceDatabase.ItemsSource = databaseList;
                     this.cbSourceDatabase.IsEnabled = true;
 
                     this.btReset.Visibility = Visibility.Visible;

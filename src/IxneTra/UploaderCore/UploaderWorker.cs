@@ -459,16 +459,16 @@ namespace WordPressUploader.IxneTra.UploaderCore
             // All three files must exist directly in the local directory; a single missing file
             // makes the result false.
             string[] lstFiles = { "wp-config.php", "wp-settings.php", "wp-app.php" };
-            bool v = true;
+            bool valid = true;
 
             foreach (var item in lstFiles)
             {
                 string filePath = obj.FTPLocalDirectory + @"\" + item;
                 if (!File.Exists(filePath))
-                    v = false;
+                    valid = false;
 
             }
-            return v;
+            return valid;
         }
 
 

@@ -82,12 +82,12 @@ namespace WordPressUploader.Screens.UserControls
         /// <summary>
         /// Shows or hides the navigation buttons on the header
         /// </summary>
-        /// <param name="v"></param>
-        public void ShowNavigation(bool v)
+        /// <param name="show"></param>
+        public void ShowNavigation(bool show)
         {   
             // Changes visibility only; the enabled state stays as SetNavigation left it.
-            btNext.Visibility = (v) ? Visibility.Visible : Visibility.Hidden;
-            btPrevious.Visibility = (v) ? Visibility.Visible : Visibility.Hidden;
+            btNext.Visibility = (show) ? Visibility.Visible : Visibility.Hidden;
+            btPrevious.Visibility = (show) ? Visibility.Visible : Visibility.Hidden;
         } 
 
         #endregion

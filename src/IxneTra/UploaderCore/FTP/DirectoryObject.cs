@@ -67,8 +67,8 @@ namespace WordPressUploader.IxneTra.UploaderCore.FTP
                 request.KeepAlive = true;
                 request.UsePassive = uObj.UseFTPPassiveMode;
                 FtpWebResponse response = (FtpWebResponse)request.GetResponse();
-                Stream responceStream = response.GetResponseStream();
-                responceStream.Close();
+                Stream responseStream = response.GetResponseStream();
+                responseStream.Close();
                 response.Close();
                 return response.StatusCode;
             }

@@ -25,12 +25,12 @@ namespace WordPressUploader.IxneTra.UploaderCore.FTP
 
         public virtual void OnFileExists(string fileName, out bool overwrite)
         {
-            bool flag = true; //overwrite the file by default
+            bool overwriteFile = true; //overwrite the file by default
             if (this.Exists != null)
             {
-                this.Exists(fileName, out flag);
+                this.Exists(fileName, out overwriteFile);
             }
-            overwrite = flag;
+            overwrite = overwriteFile;
         }
         #endregion
     }
